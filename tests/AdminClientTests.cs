@@ -120,7 +120,12 @@ namespace Bravilio.ixreRio.ESB.AdminClient.Tests
             Assert.Equal(new[] { 4, 4, 8 }, new[] { this.client.getRMBoundAdapterCount("rm2", "HYSYS"), this.client.getRMReadyAdapterCount("rm2", "HYSYS"), this.client.getRMTotalAdapterCount("rm2", "HYSYS") });
             Assert.Equal(0, this.client.getRMBoundAdapterCount("rm2", "OPC"));
 
-            this.publish(this.systemStatus("01:02:13", 60));
+            SystemStatusMessage empty = this.systemStatus("01:02:13", 60);
+            empty.ARReport = new ARReport[0];
+            empty.RMReport = new RMReport[0];
+            empty.SRReport = new SRReport[0];
+            empty.AgentReport = new AgentReport[0];
+            this.publish(empty);
             this.waitFor(() => this.client.Uptime == "01:02:13");
             Assert.Empty(this.client.ApplicationRegistries);
             Assert.Empty(this.client.ResourceManagers);
@@ -128,7 +133,10 @@ namespace Bravilio.ixreRio.ESB.AdminClient.Tests
             Assert.Empty(this.client.Agents);
             Assert.False(this.client.AgentActive || this.client.ARActive || this.client.RMActive || this.client.SRActive);
             Assert.True(this.client.SystemActive);
-            Assert.Equal(new[] { 0, 0, 0, 0 }, new[] { this.client.getRMBoundAdapterCount("HYSYS"), this.client.getRMTotalAdapterCount("HYSYS"), this.client.RMBoundAdapters["BRAVILIO_PLUS"], this.client.RMTotalAdapters["HYSYS"] });
+            foreach (string type in new[] { "BRAVILIO_PLUS", "HYSYS" })
+            {
+                Assert.Equal(new[] { 0, 0, 0 }, new[] { this.client.RMBoundAdapters[type], this.client.RMReadyAdapters[type], this.client.RMTotalAdapters[type] });
+            }
         }
 
         [Fact]
