@@ -174,9 +174,9 @@ namespace Bravilio.ixreRio.ESB.AdminClient
                 Dictionary<string, ARReport> dict;
                 lock (this.arReportLock)
                 {
-                    // The live dictionary is returned, not a copy. The lock protects only the read
-                    // of the reference, and later updates clear and refill this same instance.
-                    dict = this.arReports;
+                    // A copy is taken under the lock, so the caller can enumerate it while reports
+                    // are being replaced.
+                    dict = new Dictionary<string, ARReport>(this.arReports);
                 }
 
                 return dict;
@@ -210,7 +210,7 @@ namespace Bravilio.ixreRio.ESB.AdminClient
                 Dictionary<string, RMReport> dict;
                 lock (this.rmReportLock)
                 {
-                    dict = this.rmReports;
+                    dict = new Dictionary<string, RMReport>(this.rmReports);
                 }
 
                 return dict;
@@ -312,7 +312,7 @@ namespace Bravilio.ixreRio.ESB.AdminClient
                 Dictionary<string, int> dict;
                 lock (this.rmReportLock)
                 {
-                    dict = this.rmBoundAdapters;
+                    dict = new Dictionary<string, int>(this.rmBoundAdapters);
                 }
 
                 return dict;
@@ -329,7 +329,7 @@ namespace Bravilio.ixreRio.ESB.AdminClient
                 Dictionary<string, int> dict;
                 lock (this.rmReportLock)
                 {
-                    dict = this.rmReadyAdapters;
+                    dict = new Dictionary<string, int>(this.rmReadyAdapters);
                 }
 
                 return dict;
@@ -346,7 +346,7 @@ namespace Bravilio.ixreRio.ESB.AdminClient
                 Dictionary<string, int> dict;
                 lock (this.rmReportLock)
                 {
-                    dict = this.rmTotalAdapters;
+                    dict = new Dictionary<string, int>(this.rmTotalAdapters);
                 }
 
                 return dict;
@@ -380,7 +380,7 @@ namespace Bravilio.ixreRio.ESB.AdminClient
                 Dictionary<string, SRReport> dict;
                 lock (this.srReportLock)
                 {
-                    dict = this.srReports;
+                    dict = new Dictionary<string, SRReport>(this.srReports);
                 }
 
                 return dict;
@@ -415,7 +415,7 @@ namespace Bravilio.ixreRio.ESB.AdminClient
                 Dictionary<string, AgentReport> dict;
                 lock (this.agentReportLock)
                 {
-                    dict = this.agentReports;
+                    dict = new Dictionary<string, AgentReport>(this.agentReports);
                 }
 
                 return dict;
@@ -544,8 +544,11 @@ namespace Bravilio.ixreRio.ESB.AdminClient
         public ARReport getApplicationReport(string registryId)
         {
             ARReport report;
-            // This lookup takes no lock, unlike getAgentReport.
-            this.arReports.TryGetValue(registryId, out report);
+            lock (this.arReportLock)
+            {
+                this.arReports.TryGetValue(registryId, out report);
+            }
+
             return report;
         }
 
@@ -556,7 +559,11 @@ namespace Bravilio.ixreRio.ESB.AdminClient
         public RMReport getResourceReport(string managerId)
         {
             RMReport report;
-            this.rmReports.TryGetValue(managerId, out report);
+            lock (this.rmReportLock)
+            {
+                this.rmReports.TryGetValue(managerId, out report);
+            }
+
             return report;
         }
 
@@ -698,7 +705,11 @@ namespace Bravilio.ixreRio.ESB.AdminClient
         public SRReport getServiceReport(string registryId)
         {
             SRReport report;
-            this.srReports.TryGetValue(registryId, out report);
+            lock (this.srReportLock)
+            {
+                this.srReports.TryGetValue(registryId, out report);
+            }
+
             return report;
         }
 

@@ -120,6 +120,11 @@ namespace Bravilio.ixreRio.ESB.AdminClient.Tests
             Assert.Equal(new[] { 4, 4, 8 }, new[] { this.client.getRMBoundAdapterCount("rm2", "HYSYS"), this.client.getRMReadyAdapterCount("rm2", "HYSYS"), this.client.getRMTotalAdapterCount("rm2", "HYSYS") });
             Assert.Equal(0, this.client.getRMBoundAdapterCount("rm2", "OPC"));
 
+            Dictionary<string, ARReport> arReports = this.client.ApplicationReports;
+            Dictionary<string, RMReport> rmReports = this.client.ResourceReports;
+            Dictionary<string, SRReport> srReports = this.client.ServiceReports;
+            Dictionary<string, AgentReport> agentReports = this.client.AgentReports;
+            Dictionary<string, int>[] adapters = { this.client.RMBoundAdapters, this.client.RMReadyAdapters, this.client.RMTotalAdapters };
             SystemStatusMessage empty = this.systemStatus("01:02:13", 60);
             empty.ARReport = new ARReport[0];
             empty.RMReport = new RMReport[0];
@@ -133,6 +138,8 @@ namespace Bravilio.ixreRio.ESB.AdminClient.Tests
             Assert.Empty(this.client.Agents);
             Assert.False(this.client.AgentActive || this.client.ARActive || this.client.RMActive || this.client.SRActive);
             Assert.True(this.client.SystemActive);
+            Assert.Equal(new[] { 2, 2, 1, 1 }, new[] { arReports.Count, rmReports.Count, srReports.Count, agentReports.Count });
+            Assert.Equal(new[] { 7, 6, 13 }, adapters.Select(counts => counts["HYSYS"]));
             foreach (string type in new[] { "BRAVILIO_PLUS", "HYSYS" })
             {
                 Assert.Equal(new[] { 0, 0, 0 }, new[] { this.client.RMBoundAdapters[type], this.client.RMReadyAdapters[type], this.client.RMTotalAdapters[type] });
