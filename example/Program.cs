@@ -43,7 +43,7 @@ namespace Example
             Console.WriteLine("  Agents: " + string.Join(", ", client.Agents));
             Console.WriteLine("  BindCount " + client.BindCount + ", CommandCount " + client.CommandCount + ", StatusCount " + client.StatusCount
                 + ", Bound " + client.Bound + ", Ready " + client.Ready + ", Total " + client.Total);
-            foreach (string type in new List<string>(client.RMTotalAdapters.Keys))
+            foreach (string type in client.RMTotalAdapters.Keys)
             {
                 Console.WriteLine("  " + type + ": bound " + client.getRMBoundAdapterCount(type) + ", ready "
                     + client.getRMReadyAdapterCount(type) + ", total " + client.getRMTotalAdapterCount(type));
