@@ -1147,8 +1147,8 @@ namespace Bravilio.ixreRio.ESB.AdminClient
                 {
                     foreach (SRReport report in reports)
                     {
-                        string lyId = report.SRID;
-                        this.srReports.Add(lyId, report);
+                        string srId = report.SRID;
+                        this.srReports.Add(srId, report);
                     }
                 }
             }
