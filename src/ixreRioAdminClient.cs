@@ -465,9 +465,8 @@ namespace Bravilio.ixreRio.ESB.AdminClient
             // The first tick comes one full interval after start, and then repeats at the same
             // interval. The TimeSpan is built from the hours, minutes and seconds settings. For
             // example, 0, 1 and 30 give 90 seconds. A total of zero is not guarded against.
-            TimerCallback callback = new TimerCallback(this.HeartbeatCallback);
             TimeSpan ts = new TimeSpan(this.heartbeatHours, this.heartbeatMinutes, this.heartbeatSeconds);
-            this.heartbeatTimer = new Timer(callback, this, ts, ts);
+            this.heartbeatTimer = new Timer(this.HeartbeatCallback, this, ts, ts);
             // One GREEN status goes out at once, so the controller and the loopback learn of this
             // client without waiting for the first tick.
             BravilioAdminMessage msg = this.messageUtility.createClientStatusMessage(HealthCode.GREEN, this.heartbeatHours, this.heartbeatMinutes, this.heartbeatSeconds);
@@ -517,10 +516,9 @@ namespace Bravilio.ixreRio.ESB.AdminClient
         /// <param name="props">Associated ESB event properties</param>
         public void processMessage(BravilioAdminMessage message, IESBEventProperties props)
         {
-            Metadata metadata = message.Metadata;
             // Enum.Parse throws on a MessageType name this enum does not define. A message type
             // that parses but is neither status kind is ignored.
-            MessageType msgType = (MessageType)Enum.Parse(typeof(MessageType), metadata.MessageType);
+            MessageType msgType = (MessageType)Enum.Parse(typeof(MessageType), message.Metadata.MessageType);
 
             switch (msgType)
             {
